@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UnlockCursorOnMainMenu : MonoBehaviour
+{
+    public void OnEnable()
+    {
+        Cursor.lockState = CursorLockMode.None;
+        Cursor.visible = true;
+    }
+}
