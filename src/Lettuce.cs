@@ -33,7 +33,7 @@ public class Lettuce : InteractableItem
             if (newCuts >= finalCuts)
             {
             	GroundItem groundItem = Instantiate(groundItemPrefab);
-            	groundItem.Networkitem = new Item(Item.ItemID.LETTUCE);
+            	groundItem.item = new Item(Item.ItemID.LETTUCE);
             	groundItem.transform.position = transform.position;
             	NetworkServer.Spawn(groundItem.gameObject);
             
@@ -46,10 +46,10 @@ public class Lettuce : InteractableItem
         {
         	
     		if(interactingPlayer.item.ID==Item.ItemID.KITCHEN_KNIFE){
-    			NetworkCuts = Cuts+1;
+    			Cuts = Cuts+1;
 
                 lettuceAnimator.SetFloat("Damage", (float)Cuts/20);
-                interactingPlayer.NetworkScore = interactingPlayer.Score + 100;
+                interactingPlayer.Score = interactingPlayer.Score + 100;
                 playCutSound();
                 playCutAnimation(interactingPlayer);
     		}

@@ -32,6 +32,7 @@ public class NetworkManagerMK : NetworkManager
     public static string DisplayName = "Loading...";
     public string VersionText = "Too Many Cooks Alpha v. 3_01";
     public string LobbyCode = "NULLNULL";
+    public string LobbyServerUrl = "https://lobbies.example/tmc/lobbies";
 
     public List<string> OrderedGamemodes = new() {"Classic","Grocery Rush"};
     public Dictionary<string, string[]> GameModeAndMap = new() 
@@ -52,7 +53,7 @@ public class NetworkManagerMK : NetworkManager
 
     IEnumerator getLobbyCode()
     {
-        string url = "https://lobbies.example/tmc/lobbies";
+        string url = LobbyServerUrl;
         string jsonData =
             "{" +
                 "\"port\": 4999, " +
@@ -366,7 +367,7 @@ public class NetworkManagerMK : NetworkManager
 
     IEnumerator deleteServerFromList()
     {
-        string url = "https://lobbies.example/tmc/lobbies/4999";
+        string url = LobbyServerUrl + "/4999";
         using (UnityWebRequest webRequest = new UnityWebRequest(url, "DELETE"))
         {
             webRequest.downloadHandler = new DownloadHandlerBuffer();

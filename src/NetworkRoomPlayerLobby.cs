@@ -177,6 +177,7 @@ public class NetworkRoomPlayerLobby : NetworkBehaviour
 
     }
 
+    if (Room.RoomPlayers.Count == 0) return;
     gameModeText.text = Room.RoomPlayers[0].SelectedGamemode;
     gameMapText.text = Room.RoomPlayers[0].SelectedMap;
     lobbyCodeText.text = Room.LobbyCode;

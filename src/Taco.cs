@@ -96,7 +96,7 @@ public class Taco : InteractableItem
         public void UpdateCheeseAmount(){
         	numCheese++;
         	if(numCheese==CheeseLevel){
-        		NetworkLevel = CheeseLevel;
+        		Level = CheeseLevel;
         	}
         }
         
@@ -105,25 +105,25 @@ public class Taco : InteractableItem
         public override void Interact(NetworkGamePlayer interactingPlayer)
         {
         	if(Level == CheeseLevel){
-        		interactingPlayer.Networkitem = new Item(Item.ItemID.TACO);
+        		interactingPlayer.item = new Item(Item.ItemID.TACO);
         		NetworkServer.Destroy(gameObject);
         		return;
         	}
 
         	switch (interactingPlayer.item.ID){
         		case (Item.ItemID.BEEF):
-        			NetworkLevel = BeefLevel; 
-        			interactingPlayer.NetworkScore = interactingPlayer.Score + 500;
+        			Level = BeefLevel; 
+        			interactingPlayer.Score = interactingPlayer.Score + 500;
         			interactingPlayer.ClearItem();
         			break;
         		case (Item.ItemID.LETTUCE):
-        			NetworkLevel = LettuceLevel; 
-        			interactingPlayer.NetworkScore = interactingPlayer.Score + 500;
+        			Level = LettuceLevel; 
+        			interactingPlayer.Score = interactingPlayer.Score + 500;
         			interactingPlayer.ClearItem();
         			break;
 			case (Item.ItemID.SHREDDED_CHEESE):
 				UpdateCheeseAmount();
-				interactingPlayer.NetworkScore = interactingPlayer.Score + 200;
+				interactingPlayer.Score = interactingPlayer.Score + 200;
 				interactingPlayer.ClearItem();
 				break;
         	}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using Mirror;
+
+public class InteractableItem : NetworkBehaviour
+{
+    [Server]
+    public virtual void Interact(NetworkGamePlayer interactingPlayer) { }
+}
