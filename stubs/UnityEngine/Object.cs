@@ -194,7 +194,12 @@ namespace UnityEngine
                 else if (!wakeOnly && c is Behaviour { en: true }) Send(c, on ? "OnEnable" : "OnDisable");
             foreach (var t in ch) if (t.go.act) Act(t.go, on, wakeOnly);
         }
-        static void Awaken(GameObject g) { if (g.activeInHierarchy) Act(g, true, true); }
+        static void Awaken(GameObject g)
+        {
+            var l = new List<GameObject>(); Tree(g, l);
+            foreach (var c in l.SelectMany(x => x.comps).Where(c => !c.aw).ToList()) Fill(c);
+            if (g.activeInHierarchy) Act(g, true, true);
+        }
         internal static void Wake(Component c)
         {
             c.aw = true; Fill(c); Send(c, "Awake");
