@@ -15,6 +15,8 @@ public abstract class Session
     {
         PlayerPrefs.DeleteAll();
         Console.SetOut(log);
+        // no lobby list server here unless a test starts one
+        Environment.SetEnvironmentVariable("LOBBY_SERVER_URL", "http://127.0.0.1:1/tmc/lobbies");
         Program.Setup();
     }
 
