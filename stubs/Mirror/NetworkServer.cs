@@ -139,7 +139,7 @@ public static class NetworkServer
 public static class NetworkClient
 {
     public static bool active { get; internal set; }
-    public static readonly HashSet<GameObject> prefabs = new();
+    static readonly HashSet<GameObject> prefabs = new();
     public static ConnectionQuality connectionQuality => active ? ConnectionQuality.EXCELLENT : ConnectionQuality.ESTIMATING;
     public static void RegisterPrefab(GameObject prefab) => prefabs.Add(prefab);
     internal static void Reset() { active = false; prefabs.Clear(); }

@@ -41,7 +41,6 @@ namespace UnityEngine
             Engine.all.Add(this);
             foreach (var t in components) AddComponent(t);
         }
-        public bool activeSelf => act;
         public bool activeInHierarchy => act && (transform.p is null || transform.p.go.activeInHierarchy);
         internal Scene Scn => transform.root.go.sc;
         public void SetActive(bool value)

@@ -81,15 +81,10 @@ namespace UnityEngine
     }
     public struct AnimatorStateInfo { public bool IsName(string name) => false; }
 
-    public class ParticleSystem : Component { public bool isPlaying; public void Play() => isPlaying = true; }
+    // there is no screen or sound device: effects and sounds play nowhere
+    public class ParticleSystem : Component { public void Play() { } }
     public class AudioClip : Object { }
-    public class AudioSource : Behaviour
-    {
-        public AudioClip clip;
-        public bool isPlaying;
-        public void Play() => isPlaying = clip;
-        public void PlayOneShot(AudioClip clip) => isPlaying = true;
-    }
+    public class AudioSource : Behaviour { public void PlayOneShot(AudioClip clip) { } }
 
     public class Renderer : Behaviour
     {

@@ -35,7 +35,6 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero => default;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
