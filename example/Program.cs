@@ -107,10 +107,16 @@ public static partial class Program
     static void RemoteCommand(Remote r, string[] a)
     {
         if (r.conn.identity == null) throw new ArgumentException();
-        var go = r.conn.identity.gameObject;
-        var target = new NetworkBehaviour[] { go.GetComponent<NetworkRoomPlayerLobby>(), go.GetComponent<NetworkGamePlayer>(), go.GetComponent<Spectre>() }
-            .First(b => b != null && b.GetType().GetMethod(a[2], Any) != null);
+        var target = Player(r, a[2]) ?? throw new InvalidOperationException();
         NetworkServer.SendCommand(r.conn, target, a[2], Args(target.GetType().GetMethod(a[2], Any), a, 3));
+    }
+
+    // the behaviour on the remote's player object that has that method
+    static NetworkBehaviour Player(Remote r, string method)
+    {
+        var go = r.conn.identity.gameObject;
+        return new NetworkBehaviour[] { go.GetComponent<NetworkRoomPlayerLobby>(), go.GetComponent<NetworkGamePlayer>(), go.GetComponent<Spectre>() }
+            .FirstOrDefault(b => b != null && b.GetType().GetMethod(method, Any) != null);
     }
 
     static void SendNames()
@@ -120,9 +126,7 @@ public static partial class Program
             if (ReferenceEquals(r.conn.identity, r.identity)) continue;
             r.identity = r.conn.identity;
             if (r.identity == null) continue;
-            var go = r.identity.gameObject;
-            NetworkBehaviour target = go.GetComponent<NetworkRoomPlayerLobby>();
-            if (target == null) target = go.GetComponent<NetworkGamePlayer>();
+            var target = Player(r, "CmdSetDisplayName");
             if (target != null) NetworkServer.SendCommand(r.conn, target, "CmdSetDisplayName", r.name);
         }
     }
