@@ -561,7 +561,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         moveVector *= moveSpeed * Time.fixedDeltaTime;
         
         //Move the player client side
-        gameObject.transform.Translate(moveVector);
+        gameObject.transform.Translate(moveVector, Space.World);
     }
     
     private void HandleCameraRotation(){
@@ -692,7 +692,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         if(Stamina < 0f || punchCoolDown > 0f){
             return;
         }
-        ping = (int)NetworkClient.connectionQuality;
+        ping = (int)(NetworkTime.rtt * 1000);
         if(!isServer){
             if(Stamina > 80){
                 punchCoolDown = 0.2f;
@@ -814,6 +814,9 @@ public class NetworkGamePlayer : NetworkBehaviour {
             if(spectre.isOwned){
                 mainSpectre = spectre;
             }
+        }
+        if((Object) mainSpectre == null){
+            return;
         }
         Vector3 temp2 = new Vector3(0, mainSpectre.gameObject.transform.rotation.eulerAngles.y, 0);
         this.nameCanvas.gameObject.transform.eulerAngles = temp2;

@@ -27,7 +27,7 @@ public class KitchenTests : Session
         Type("ui NetworkGamePlayer.UpdateSens 1", "mouse 500 0", "frames 2");
         Assert.Equal(30, Me.transform.eulerAngles.y, 1);
         Type("stick 0 1", "frames 10", "stick 0 0");
-        Assert.Contains("player 0 Ann at (0.9, 0.0, 0.5)", Screen());
+        Assert.Contains("player 0 Ann at (0.5, 0.0, 0.9)", Screen());
     }
 
     [Fact]

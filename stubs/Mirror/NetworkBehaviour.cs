@@ -15,8 +15,6 @@ public class ServerCallbackAttribute : Attribute { }
 public class ClientCallbackAttribute : Attribute { }
 public class SceneAttribute : Attribute { }
 
-public enum ConnectionQuality : byte { ESTIMATING, POOR, FAIR, GOOD, EXCELLENT }
-
 public class NetworkIdentity : MonoBehaviour
 {
     internal bool client;

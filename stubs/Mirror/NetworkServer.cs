@@ -140,7 +140,6 @@ public static class NetworkClient
 {
     public static bool active { get; internal set; }
     static readonly HashSet<GameObject> prefabs = new();
-    public static ConnectionQuality connectionQuality => active ? ConnectionQuality.EXCELLENT : ConnectionQuality.ESTIMATING;
     public static void RegisterPrefab(GameObject prefab) => prefabs.Add(prefab);
     internal static void Reset() { active = false; prefabs.Clear(); }
 
@@ -152,4 +151,10 @@ public static class NetworkClient
         active = false;
         NetworkManager.singleton?.OnClientDisconnect();
     }
+}
+
+public static class NetworkTime
+{
+    // the only client is the host's own, in the same process: no round trip to measure
+    public static double rtt => 0;
 }

@@ -19,7 +19,7 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public void Translate(Vector3 translation) => position += rotation * translation;
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             var v = position; var r = rotation; var s = go.Scn;
@@ -28,6 +28,8 @@ namespace UnityEngine
             if (worldPositionStays) { position = v; rotation = r; }
         }
     }
+
+    public enum Space { World, Self }
 
     public class RectTransform : Transform { public Vector2 sizeDelta; }
 
