@@ -41,7 +41,7 @@ public class Lettuce : InteractableItem
             }
         }
         
-        [ServerAttribute]
+        [Server]
         public override void Interact(NetworkGamePlayer interactingPlayer)
         {
         	

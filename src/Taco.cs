@@ -92,7 +92,7 @@ public class Taco : InteractableItem
 		
         } 
 
-        [ServerAttribute]
+        [Server]
         public void UpdateCheeseAmount(){
         	numCheese++;
         	if(numCheese==CheeseLevel){
@@ -101,7 +101,7 @@ public class Taco : InteractableItem
         }
         
         
-        [ServerAttribute]
+        [Server]
         public override void Interact(NetworkGamePlayer interactingPlayer)
         {
         	if(Level == CheeseLevel){

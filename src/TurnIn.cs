@@ -6,7 +6,7 @@ public class TurnIn : NetworkBehaviour
 	[SerializeField]
 	private Game game;
 	
-	[ServerAttribute]
+	[Server]
         public void UpdateGame()
         {
         	game.EndGame();
