@@ -348,7 +348,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         }
 
         Debug.Log("Throwing Item on the Ground");
-        GroundItem dropped = Instantiate(groundItemPrefab) as GroundItem;
+        GroundItem dropped = Instantiate(groundItemPrefab);
         dropped.item = item;
         dropped.transform.position = playerCamera.transform.position + dir * 1f;
         
@@ -398,7 +398,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
 
             // Spawns the shreaded cheese prefab every time the block cheese is graded.
             if(item.ID == Item.ItemID.BLOCK_CHEESE){
-                GroundItem dropped = Instantiate(groundItemPrefab) as GroundItem;
+                GroundItem dropped = Instantiate(groundItemPrefab);
                 dropped.item = new Item(Item.ItemID.SHREDDED_CHEESE);
                 dropped.transform.position = playerCamera.transform.position + dir * 1f;
                 
@@ -803,7 +803,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
                 mainPlayer = player;
             }
         }
-        if((Object) mainPlayer != null){
+        if(mainPlayer != null){
             Vector3 temp = new Vector3(0, mainPlayer.gameObject.transform.rotation.eulerAngles.y + 90, 0);
             this.nameCanvas.gameObject.transform.eulerAngles = temp;
             return;
@@ -815,7 +815,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
                 mainSpectre = spectre;
             }
         }
-        if((Object) mainSpectre == null){
+        if(mainSpectre == null){
             return;
         }
         Vector3 temp2 = new Vector3(0, mainSpectre.gameObject.transform.rotation.eulerAngles.y, 0);
