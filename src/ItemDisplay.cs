@@ -27,9 +27,7 @@ public class ItemDisplay : MonoBehaviour
                         }
                         else{
                         	itemImage.sprite = Resources.Load<Sprite>("Images/item-empty");
-                            GameObject tempHeldObj = Resources.Load<GameObject>("Meshs/" + name);
-                            
-                            heldMesh = Instantiate(tempHeldObj,gameObject.transform);
+                            heldMesh = Instantiate(Resources.Load<GameObject>("Meshs/" + name),gameObject.transform);
                         	
                         }
                         

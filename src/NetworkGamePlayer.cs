@@ -256,8 +256,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         }
         if(lookingAt.name.StartsWith("TurnIn") && item.ID == Item.ItemID.TACO)
         {
-            TurnIn script2 = lookingAt.GetComponent<TurnIn>();
-            SrvTurnIn(script2);
+            SrvTurnIn(lookingAt.GetComponent<TurnIn>());
             ClearItem();
         }
     }
@@ -804,8 +803,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
             }
         }
         if(mainPlayer != null){
-            Vector3 temp = new Vector3(0, mainPlayer.gameObject.transform.rotation.eulerAngles.y + 90, 0);
-            this.nameCanvas.gameObject.transform.eulerAngles = temp;
+            this.nameCanvas.gameObject.transform.eulerAngles = new Vector3(0, mainPlayer.gameObject.transform.rotation.eulerAngles.y + 90, 0);
             return;
         }
 
@@ -818,8 +816,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         if(mainSpectre == null){
             return;
         }
-        Vector3 temp2 = new Vector3(0, mainSpectre.gameObject.transform.rotation.eulerAngles.y, 0);
-        this.nameCanvas.gameObject.transform.eulerAngles = temp2;
+        this.nameCanvas.gameObject.transform.eulerAngles = new Vector3(0, mainSpectre.gameObject.transform.rotation.eulerAngles.y, 0);
         
     }
 
