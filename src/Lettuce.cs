@@ -66,7 +66,7 @@ public class Lettuce : InteractableItem
         [ClientRpc]
         private void playCutAnimation(NetworkGamePlayer interactingPlayer)
         {
-            interactingPlayer.GetComponent<EffectControl>().PlayKnifeSlash(transform.gameObject.transform.position);
+            interactingPlayer.GetComponent<EffectControl>().PlayKnifeSlash(transform.position);
             hitPartilces.Play();
 
         }
