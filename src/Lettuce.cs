@@ -48,7 +48,7 @@ public class Lettuce : InteractableItem
     		if(interactingPlayer.item.ID==Item.ItemID.KITCHEN_KNIFE){
     			Cuts = Cuts+1;
 
-                lettuceAnimator.SetFloat("Damage", (float)Cuts/20);
+                lettuceAnimator.SetFloat("Damage", (float)Cuts/finalCuts);
                 interactingPlayer.Score = interactingPlayer.Score + 100;
                 playCutSound();
                 playCutAnimation(interactingPlayer);

@@ -66,7 +66,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
     [SerializeField] private float sensitivityY = 1f;
     
     [SerializeField] public const float MAX_STAMINA = 100f;
-    [SyncVar(hook = nameof(HandleStaminaChange))] public float Stamina = 100f;
+    [SyncVar(hook = nameof(HandleStaminaChange))] public float Stamina = MAX_STAMINA;
     float punchCoolDown = 0;
     public float MAX_STAMINA_WIDTH;
     [SyncVar(hook = nameof(HandleItemChange))] public Item item = new Item(Item.ItemID.EMPTY);
@@ -649,7 +649,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         }
         else if(lookingAt.name.StartsWith("Taco")){
             Taco script = lookingAt.GetComponent<Taco>();
-            if(script.Level >= 3){
+            if(script.Level >= Taco.Taco_Ready){
                 if(promptText.text != "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up Taco"){
                         promptText.text = "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up Taco";
                 }
