@@ -597,9 +597,9 @@ public class NetworkGamePlayer : NetworkBehaviour {
         GameObject lookingAt = hit.transform.gameObject;
         if(lookingAt.name.StartsWith("GroundItem"))
         {
-            GroundItem item = lookingAt.GetComponentInParent<GroundItem>();
-            if(promptText.text != "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up " + item.item.DisplayName){
-                promptText.text = "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up " + item.item.DisplayName;
+            GroundItem groundItem = lookingAt.GetComponentInParent<GroundItem>();
+            if(promptText.text != "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up " + groundItem.item.DisplayName){
+                promptText.text = "Press " + playerControls.Player.Interact.GetBindingDisplayString() + " to pick up " + groundItem.item.DisplayName;
             }
         }
         else if(lookingAt.name.StartsWith("GamePlayer")) {

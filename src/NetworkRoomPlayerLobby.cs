@@ -263,9 +263,9 @@ public class NetworkRoomPlayerLobby : NetworkBehaviour
   {
     // Count the players that are not spectating
     int playercount = 0;
-    foreach (var item in Room.RoomPlayers)
+    foreach (var player in Room.RoomPlayers)
     {
-      if (!item.isSpectre)
+      if (!player.isSpectre)
       {
         playercount++;
       }
