@@ -379,7 +379,7 @@ public class NetworkGamePlayer : NetworkBehaviour {
         }
         DoughBall dropped = Instantiate(doughBallPrefab);
         dropped.transform.position = playerCamera.transform.position + dir * 2f;
-        dropped.GetComponent<DoughBall>().ThrownPlayerNumber = PlayerNumber;
+        dropped.ThrownPlayerNumber = PlayerNumber;
         
         NetworkServer.Spawn(dropped.gameObject);
         dropped.GetComponent<Rigidbody>().AddForce(dir * 10, ForceMode.Impulse);
