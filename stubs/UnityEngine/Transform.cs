@@ -19,7 +19,7 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
+        public void Translate(Vector3 translation, Space relativeTo) => position += translation; // the game only moves in world space
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             var v = position; var r = rotation; var s = go.Scn;
@@ -29,7 +29,7 @@ namespace UnityEngine
         }
     }
 
-    public enum Space { World, Self }
+    public enum Space { World }
 
     public class RectTransform : Transform { public Vector2 sizeDelta; }
 
